@@ -21,7 +21,6 @@ namespace CuttingSoftware2020.Tests
         {
             string exe = Path.Combine(NewFolder(), name);
             File.Copy("/bin/sleep", exe);
-            Process.Start("chmod", "+x " + exe).WaitForExit();
             Process process = Process.Start(exe, "60");
             for (int i = 0; i < 100 && Process.GetProcessesByName(name).Length == 0; i++)
             {
