@@ -69,7 +69,7 @@ namespace CuttingSoftware2020.Class
             // right
             Rectangle r_right = new Rectangle();
             r_right.Fill = new SolidColorBrush(c_gray);
-            r_right.Width = oCanvasW - (ox + ow / 2);
+            r_right.Width = oCanvasW - (ox + ow / 2) < 0 ? 0 : oCanvasW - (ox + ow / 2);
             r_right.Height = oCanvasH - r_top.Height;
             r_right.SetValue(Canvas.LeftProperty, (double)(ox + ow / 2));
             r_right.SetValue(Canvas.TopProperty, (double)(r_top.Height));
@@ -79,7 +79,7 @@ namespace CuttingSoftware2020.Class
             Rectangle r_bot = new Rectangle();
             r_bot.Fill = new SolidColorBrush(c_gray);
             r_bot.Width = ow;
-            r_bot.Height = oCanvasH - (oy + ow / 2);
+            r_bot.Height = oCanvasH - (oy + ow / 2) < 0 ? 0 : oCanvasH - (oy + ow / 2);
             r_bot.SetValue(Canvas.LeftProperty, (double)(r_left.Width));
             r_bot.SetValue(Canvas.TopProperty, (double)(oy + ow / 2));
             canvas.Children.Add(r_bot);
