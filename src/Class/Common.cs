@@ -31,8 +31,8 @@ namespace CuttingSoftware2020.Class
             double oCanvasW = canvas.Width;
             double oCanvasH = canvas.Height;
 
-            // Alpha 100 of 255 keeps the gray partly see-through; the string is parsed in base 10.
-            var c_gray = Color.FromArgb(Convert.ToByte("100", 10), Colors.Gray.R, Colors.Gray.G, Colors.Gray.B);
+            // Alpha 100 of 255 keeps the gray partly see-through.
+            var c_gray = Color.FromArgb(100, Colors.Gray.R, Colors.Gray.G, Colors.Gray.B);
 
             // 鼠标圈
             Ellipse mouse = new Ellipse();
@@ -42,8 +42,8 @@ namespace CuttingSoftware2020.Class
             mouse.Height = ow + 4;
             mouse.Stroke = new SolidColorBrush(c_gray);
             mouse.Fill = new SolidColorBrush(Colors.Transparent);
-            mouse.SetValue(Canvas.LeftProperty, (double)(ox - ow / 2 - 2));
-            mouse.SetValue(Canvas.TopProperty, (double)(oy - ow / 2 - 2));
+            mouse.SetValue(Canvas.LeftProperty, ox - ow / 2 - 2);
+            mouse.SetValue(Canvas.TopProperty, oy - ow / 2 - 2);
             canvas.Children.Add(mouse);
 
             // left
@@ -62,7 +62,7 @@ namespace CuttingSoftware2020.Class
             r_top.Width = oCanvasW - r_left.Width;
             // Top height is clamped to at least 1, not 0, when the gap reaches the top edge.
             r_top.Height = oy - ow / 2 < 1 ? 1 : oy - ow / 2;
-            r_top.SetValue(Canvas.LeftProperty, (double)r_left.Width);
+            r_top.SetValue(Canvas.LeftProperty, r_left.Width);
             r_top.SetValue(Canvas.TopProperty, (double)0);
             canvas.Children.Add(r_top);
 
@@ -71,8 +71,8 @@ namespace CuttingSoftware2020.Class
             r_right.Fill = new SolidColorBrush(c_gray);
             r_right.Width = oCanvasW - (ox + ow / 2) < 0 ? 0 : oCanvasW - (ox + ow / 2);
             r_right.Height = oCanvasH - r_top.Height;
-            r_right.SetValue(Canvas.LeftProperty, (double)(ox + ow / 2));
-            r_right.SetValue(Canvas.TopProperty, (double)(r_top.Height));
+            r_right.SetValue(Canvas.LeftProperty, ox + ow / 2);
+            r_right.SetValue(Canvas.TopProperty, r_top.Height);
             canvas.Children.Add(r_right);
 
             // bot
@@ -80,8 +80,8 @@ namespace CuttingSoftware2020.Class
             r_bot.Fill = new SolidColorBrush(c_gray);
             r_bot.Width = ow;
             r_bot.Height = oCanvasH - (oy + ow / 2) < 0 ? 0 : oCanvasH - (oy + ow / 2);
-            r_bot.SetValue(Canvas.LeftProperty, (double)(r_left.Width));
-            r_bot.SetValue(Canvas.TopProperty, (double)(oy + ow / 2));
+            r_bot.SetValue(Canvas.LeftProperty, r_left.Width);
+            r_bot.SetValue(Canvas.TopProperty, oy + ow / 2);
             canvas.Children.Add(r_bot);
         }
 
