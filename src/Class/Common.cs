@@ -11,7 +11,7 @@ namespace CuttingSoftware2020.Class
 
     class Common
     {
-        public static string root = string.Format("{0}", AppDomain.CurrentDomain.BaseDirectory);
+        public static string root = AppDomain.CurrentDomain.BaseDirectory;
 
         public static Process EasyDArwin = new Process();
         public static Process EasyDArwinPush = new Process();
@@ -90,8 +90,7 @@ namespace CuttingSoftware2020.Class
         /// </summary>
         public static string getConfig(string key)
         {
-            string str = ConfigurationManager.AppSettings[key];
-            return str;
+            return ConfigurationManager.AppSettings[key];
         }
 
         public static string GetIpAddress()
@@ -100,8 +99,7 @@ namespace CuttingSoftware2020.Class
             IPHostEntry ipEntry = Dns.GetHostByName(hostName);
             IPAddress[] ips = ipEntry.AddressList;
             // Takes the first address the resolver returns; an empty list throws here.
-            string ips_str = ips[0].ToString();
-            return ips_str;
+            return ips[0].ToString();
         }
 
         public static string getAbPath(string key)
@@ -147,7 +145,6 @@ namespace CuttingSoftware2020.Class
         /// <param name="processName"></param>
         public static void KillProcess(string processName)
         {
-            var process = new Process();
             try
             {
                 foreach (Process p in Process.GetProcessesByName(processName))
@@ -208,10 +205,10 @@ namespace CuttingSoftware2020.Class
             // Every match is killed without a graceful close, and any error is silently ignored.
             try
             {
-                System.Diagnostics.Process[] current1 = System.Diagnostics.Process.GetProcessesByName(proName);
-                for (int i = 0; i < current1.Length; i++)
+                Process[] processes = Process.GetProcessesByName(proName);
+                for (int i = 0; i < processes.Length; i++)
                 {
-                    current1[i].Kill();
+                    processes[i].Kill();
                 }
             }
             catch (Exception)
@@ -221,4 +218,4 @@ namespace CuttingSoftware2020.Class
         }
     }
 
-};
+}
